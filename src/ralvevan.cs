@@ -195,6 +195,7 @@ namespace ralvevan
 
         public static int difficulty = 1;
         public static int menu;
+        public enum ScreenMenu { game = 0 }
         static bool showPower;
 
         public static float twist;
@@ -1271,6 +1272,8 @@ namespace ralvevan
             return col;
         }
 
+        public static float[] makeColor(float r, float g, float b, float a) { return makeColor(r, g, b, a, 4); }
+
         public static float[] makeColor(float r, float g, float b, float a, int size) {
             float[] col = new float[size * 4];
             for (int i = 0; i < size; i++) {
@@ -1301,6 +1304,8 @@ namespace ralvevan
             return colors;
         }
         
+        public static float[] makeRect(float x, float y, Vector2 pos, float rot) { return makeRect(x, y, pos, rot, 4); }
+
         public static float[] makeRect(float x, float y, Vector2 pos, float rot, int size) {
             float[] rect = new float[size * 3];
             Vector2[] vectors = new Vector2[4];
