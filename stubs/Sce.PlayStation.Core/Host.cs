@@ -12,10 +12,15 @@ namespace Sce.PlayStation.Core {
 		internal static int Tick;
 		internal static List<TouchData> Touches = new List<TouchData>();
 		internal static Vector3 Acceleration = new Vector3(0f, -1f, 0f);
-		static readonly Dictionary<int, List<string[]>> events = new Dictionary<int, List<string[]>>();
+		static Dictionary<int, List<string[]>> events;
 
 		static Host() {
 			Directory.CreateDirectory("/Documents");
+		}
+
+		// the script named by PSM_INPUT, read at the first tick
+		static void Load() {
+			events = new Dictionary<int, List<string[]>>();
 			string script = System.Environment.GetEnvironmentVariable("PSM_INPUT");
 			if (string.IsNullOrEmpty(script))
 				return;
@@ -47,6 +52,8 @@ namespace Sce.PlayStation.Core {
 		}
 
 		internal static void NextTick() {
+			if (events == null)
+				Load();
 			Tick++;
 			Touches = new List<TouchData>();
 			List<string[]> now;
