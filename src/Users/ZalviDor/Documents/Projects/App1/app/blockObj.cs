@@ -542,9 +542,9 @@ namespace ralvevan {
                 int secp = cindex % xsec; // section position
                 
                 if (secp % 2 == 0){
-                    effecting = beforecalc + seci * (rank * 2 + 1) + secp + 1;
+                    effecting = calc + seci * (rank * 2 + 1) + secp + 1;
                 } else {
-                    effecting = calc - (6 - seci) * ((rank - 2) * 2 + 1) + secp - 1;
+                    effecting = beforecalc - (6 - seci) * ((rank - 2) * 2 + 1) + secp - 1;
                 }
                 
                 if (effecting < length && block[effecting].collidable){
