@@ -17,19 +17,14 @@ namespace ralvevan.tests {
 		public string Kind;
 		public string Name;
 		public float Pan;
-		public float Volume;
 
 		public static List<Played> Parse(string output) {
 			List<Played> played = new List<Played>();
 			foreach (string line in output.Split('\n', StringSplitOptions.RemoveEmptyEntries)) {
 				string[] w = line.Trim().Split(' ');
 				Played p = new Played { Tick = int.Parse(w[0]), Kind = w[1], Name = w[2] };
-				if (p.Kind == "sound") {
+				if (p.Kind == "sound")
 					p.Pan = float.Parse(w[4], CultureInfo.InvariantCulture);
-					p.Volume = float.Parse(w[6], CultureInfo.InvariantCulture);
-				}
-				else
-					p.Volume = float.Parse(w[4], CultureInfo.InvariantCulture);
 				played.Add(p);
 			}
 			return played;
@@ -50,19 +45,19 @@ namespace ralvevan.tests {
 		public static readonly float[] Book = { -231, 119 };
 		public static readonly float[] Headphones = { -181, 119 };
 		public static readonly float[] PowerUp = { 225, 0 };
-		public static readonly float[] SpeedUp = { 225, 100 };
 		public static readonly float[] SpeedDown = { -25, 100 };
 		// the reserve balls while the display is upright
 		public static readonly float[] Red = { 230, -130 };
 		public static readonly float[] Green = { 230, -100 };
-		public static readonly float[] Blue = { 230, -70 };
 		public static readonly float[] Disc = { 0, 0 };
 
 		// a touch down at the tick and up at the next
 		public static string[] Tap(int tick, float[] at) {
-			string x = (at[0] / 512f).ToString(CultureInfo.InvariantCulture);
-			string y = (at[1] / 288f).ToString(CultureInfo.InvariantCulture);
-			return new[] { tick + " " + x + " " + y + " Down", (tick + 1) + " " + x + " " + y + " Up" };
+			return new[] { Touch(tick, at, "Down"), Touch(tick + 1, at, "Up") };
+		}
+
+		public static string Touch(int tick, float[] at, string status) {
+			return tick + " " + (at[0] / 512f).ToString(CultureInfo.InvariantCulture) + " " + (at[1] / 288f).ToString(CultureInfo.InvariantCulture) + " " + status;
 		}
 
 		public static void Clean() {
@@ -156,15 +151,12 @@ namespace ralvevan.tests {
 			for (int i = 0; i < 3; i++) {
 				s.Reserve[i] = BitConverter.ToInt32(b, i * 4);
 				s.Min[i] = BitConverter.ToInt32(b, 12 + i * 4);
-				s.Stat[i] = BitConverter.ToInt32(b, 24 + i * 4);
 			}
 			s.Mute = BitConverter.ToSingle(b, 36);
 			s.Rows = BitConverter.ToInt32(b, 40);
 			s.Difficulty = BitConverter.ToInt32(b, 44);
-			s.Score = BitConverter.ToInt64(b, 48);
 			s.StageA = BitConverter.ToUInt16(b, 76);
 			s.StageB = BitConverter.ToUInt16(b, 78);
-			s.Playing = BitConverter.ToInt16(b, 80);
 			return s;
 		}
 	}

@@ -212,7 +212,7 @@ namespace ralvevan.tests {
 			new Stats().Write();
 			new Save().Write();
 			System.Environment.SetEnvironmentVariable("PSM_INPUT", Script(new[] { Tap(2, Continue), Tap(150, Green), Tap(160, Disc), Tap(170, Hard),
-				new[] { "180 " + (-150 / 512f) + " " + (50 / 288f) + " Down", "185 " + (Finger.X / 512f) + " " + (Finger.Y / 288f) + " Move", "190 0 0 Up" } }));
+				new[] { Touch(180, Hard, "Down"), Touch(185, new[] { Finger.X, Finger.Y }, "Move"), Touch(190, Disc, "Up") } }));
 			StringWriter printed = new StringWriter();
 			TextWriter console = System.Console.Out;
 			System.Console.SetOut(printed);
