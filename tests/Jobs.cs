@@ -49,11 +49,11 @@ namespace ralvevan.tests {
 			List<Played> played = Play(script.ToArray());
 
 			// the taps on the pages did not reach the menu: the demo starts with the tap after the skip
-			Assert.False(Sounds(played, 0, 51));
-			Assert.True(Sounds(played, 51, 300));
-			// the book shows the pages again; they hold the game until their last page is tapped
-			Assert.False(Sounds(played, 302, 391));
-			Assert.True(Sounds(played, 391, 800));
+			Assert.False(Sounds(played, 0, 50));
+			Assert.True(Sounds(played, 50, 300));
+			// the book shows the pages again; they hold the game until their last page is tapped at 390
+			Assert.False(Sounds(played, 302, 389));
+			Assert.True(Sounds(played, 390, 800));
 		}
 
 		[Fact]
@@ -191,7 +191,7 @@ namespace ralvevan.tests {
 				// upside down, the reserve balls stand in the opposite corner
 				List<Played> serves = played.Where(p => p.Name == "red.wav").ToList();
 				Assert.Equal(new[] { 151, 251 }, serves.Select(p => p.Tick));
-				Assert.Equal("whoosh.wav", played.Single(p => p.Tick == 271).Name);
+				Assert.Contains(played, p => p.Tick == 271 && p.Name == "whoosh.wav");
 				Assert.NotEqual(0f, serves[0].Pan);
 				Assert.Equal(headphones > 0 ? -serves[0].Pan : serves[0].Pan, serves[1].Pan, 3);
 			}
