@@ -58,9 +58,8 @@ namespace Sce.PlayStation.Core.Graphics {
 		public int Width;
 		public int Height;
 
-		// a PNG file: its size is read from the IHDR chunk
+		// a PNG file: its size is read from the IHDR chunk; a missing file throws FileNotFoundException
 		public Texture2D(string filename, bool mipmap) {
-			Host.CheckFile(filename);
 			byte[] header = new byte[24];
 			using (FileStream f = File.OpenRead(Host.File(filename)))
 				f.ReadExactly(header, 0, header.Length);
