@@ -2174,7 +2174,7 @@ namespace ralvevan
             }
             else fieldShape = -1;
 
-            if (currLevelMute < 0.1f || displayObj.stageB == 3 + (difficulty + 1) * 2) {
+            if (dec < 1 && (currLevelMute < 0.1f || displayObj.stageB == 3 + (difficulty + 1) * 2)) {
                 if (blockRows < 5) blockRows++;
                 currLevelMute = startLevelMute;
                 incB = -1;

@@ -121,21 +121,30 @@ namespace ralvevan.tests {
 			Assert.Equal(3, save.StageB);
 			Assert.Equal(new[] { 3, 4, 9 }, save.Reserve);
 			Assert.Equal(0.95f, save.Mute, 4);
+
+			// a save at the last stage of a row count is continued at that stage, whose clear adds a row
+			Clean();
+			new Stats().Write();
+			new Save { Mute = 1f, Difficulty = 0, Rows = 3, StageB = 5 }.Write();
+			Game.Play(Tap(2, Continue), Quit(300));
+			save = Save.Read();
+			Assert.Equal(new[] { 2, 1, 4 }, new int[] { save.StageA, save.StageB, save.Rows });
+			Assert.Equal(0.6f, save.Mute, 4);
 		}
 
 		[Fact]
 		public void GameOver() {
 			Clean();
 			new Stats().Write();
-			new Save { Reserve = new[] { 0, 0, 0 }, Difficulty = 2, Rows = 5 }.Write();
-			List<Played> played = Game.Play(Tap(2, Continue), Tap(320, Anywhere), Tap(330, Anywhere), Tap(340, Normal), Quit(2000));
+			new Save { Reserve = new[] { 0, 0, 0 }, Difficulty = 2, Rows = 5, StageA = 3, StageB = 9 }.Write();
+			List<Played> played = Game.Play(Tap(2, Continue), Tap(320, Anywhere), Tap(330, Anywhere), Tap(340, Hard), Tap(1500, Hard), Tap(1510, Hard), Quit(1520));
 
-			// sudden death: the save is gone
-			Assert.False(File.Exists(Path.Combine(Documents, "savefile1")));
-			Assert.False(File.Exists(Path.Combine(Documents, "savefile2")));
-			Assert.Equal(0, Check("check1") + Check("check2"));
 			// the title screen came back, then the difficulty menu, whose demo serves
-			Assert.True(Sounds(played, 340, 2000, ballSounds));
+			Assert.True(Sounds(played, 340, 1500, ballSounds));
+			// sudden death deleted the save: the new game's save is the first of the pair, and starts at 1-1
+			Assert.Equal(1, Check("check1") + Check("check2"));
+			Save save = Save.Read();
+			Assert.Equal(new[] { 1, 1 }, new int[] { save.StageA, save.StageB });
 		}
 
 		[Fact]
