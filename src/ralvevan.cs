@@ -290,6 +290,7 @@ namespace ralvevan
         // touch var
         ////////////////////////////////
         static List<TouchData> tData;
+        static bool touchesTaken; // the title or a tutorial page took the touches of the tick that tData holds next
 
         ////////////////////////////////
         // saving
@@ -531,6 +532,7 @@ namespace ralvevan
         public static void tutorial(int n) { tutorial(0, n); }
         public static void tutorial(int s, int n)
         {
+            touchesTaken = true;
             int which = s; if (s < 0) which = rnd.Next(0, 5);
             textbox[] en = new textbox[20] {
                 new textbox(new string[] { "Tap your reserve balls to", "choose a color for serving." }),
@@ -851,6 +853,7 @@ namespace ralvevan
         
         public static void title(bool tuto)
         {
+            touchesTaken = true;
             bool decided = false;
             
             int colorTimer = (int)(Stopwatch.Frequency / 60);
@@ -2346,6 +2349,7 @@ namespace ralvevan
         
         public static void Update()
         {
+            if (touchesTaken) { tData.Clear(); touchesTaken = false; }
             if (menu == 1) { // select Difficulty / tutorial menu
                 foreach (TouchData td in tData) {
                     if (td.Status == TouchStatus.Down) {

@@ -39,6 +39,8 @@ namespace ralvevan.tests {
 		public static readonly float[] Continue = { -150, 100 };
 		public static readonly float[] TitleHeadphones = { 0, 100 };
 		public static readonly float[] SkipTutorial = { -50, 130 };
+		// the label Skip on the tutorial pages, over the menus' headphone icon
+		public static readonly float[] SkipLabel = { -192, 123 };
 		public static readonly float[] Easy = { -150, -50 };
 		public static readonly float[] Normal = { -150, 0 };
 		public static readonly float[] Hard = { -150, 50 };

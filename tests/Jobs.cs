@@ -186,6 +186,11 @@ namespace ralvevan.tests {
 
 			Game.Play(Tap(2, TitleHeadphones), Tap(10, Continue), Quit(20));
 			Assert.Equal(1, Stats.Read().Headphones);
+
+			// the tap on Skip that leaves the first tutorial is not read again by the menu under it
+			Clean();
+			Game.Play(Tap(2, Anywhere), Tap(4, SkipLabel), Tap(10, Normal), Tap(20, Normal), Tap(30, Normal), Quit(40));
+			Assert.Equal(1, Stats.Read().Headphones);
 		}
 
 		[Fact]

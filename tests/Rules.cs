@@ -94,6 +94,26 @@ namespace ralvevan.tests {
 		}
 
 		[Fact]
+		public void ABallThatChangesColourOnTheBatScoresInTheGameButNotInTheMenusDemo() {
+			Assert.NotNull(Session.Printed);	// AppMain.bat and AppMain.display, as the game sets them up
+			foreach (int menu in new[] { 1, 0 }) {
+				for (int i = 0; i < 1000; i++)
+					AppMain.display.score.move();
+				Array.Clear(AppMain.bat.collected);
+				displayObj.scoreObj.target = 500;
+				ballObj balls = new ballObj(0, 1, buffer);
+				balls.ball[0].score = 1000;
+				balls.ball[0].wallAndBatHit = 15;
+				AppMain.menu = menu;
+				balls.batHit(balls.ball[0], 0, buffer);
+				for (int i = 0; i < 1000; i++)
+					AppMain.display.score.move();
+				// in the menu the target is the high score shown
+				Assert.Equal(menu == 0 ? 600 : 500, displayObj.scoreObj.target);
+			}
+		}
+
+		[Fact]
 		public void HighScoreSavesTakeTurnsAndTheirCounterRollsOverPast200() {
 			Clean();
 			Hiscores.Write(1, 2, 3);

@@ -732,7 +732,8 @@ namespace ralvevan
 			ball.wallAndBatHit++;
 			if (ball.wallAndBatHit > 15)
 			{
-				AppMain.display.score.addScore(ball.score/10, ball.color, (ball.color+1)%3, ball.pos);
+				if (AppMain.menu == (int)AppMain.ScreenMenu.game)
+					AppMain.display.score.addScore(ball.score/10, ball.color, (ball.color+1)%3, ball.pos);
 				setColor(sprites, ball.col, (ball.color+1)%3, index);
 				batObj.colorChanged = true;
 			}
