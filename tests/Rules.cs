@@ -59,6 +59,16 @@ namespace ralvevan.tests {
 		}
 
 		[Fact]
+		public void ABatResetByTheMenusTargetsTheRightOfTheDisc() {
+			Assert.NotNull(Session.Printed);	// AppMain.bat, as the game sets it up
+			// as a tap on a difficulty or a change of speed does: the target outline stands at the bat's distance
+			AppMain.bat.reset(AppMain.shapes);
+			Vector2 target = AppMain.bat.tarPos * AppMain.bat.distance.target;
+			Assert.Equal(AppMain.bat.distance.target, target.X, 3);
+			Assert.Equal(0f, target.Y, 3);
+		}
+
+		[Fact]
 		public void TheReservesKeepABallOfEachColourAndTheMinimumsResetWhenTooFewAreLeft() {
 			// Hard allows base stats that add up to six: the fourth + is refused
 			Clean();

@@ -132,7 +132,7 @@ namespace ralvevan
 		
 		public void reset(VertexBuffer shapes)
 		{
-			tarPos = new Vector2(120f, 0f);
+			tarPos = new Vector2(1f, 0f);
 			distance.val = 144;
 			distance.setTarget(120f);
 			anglePos.val = FMath.PI;
