@@ -53,7 +53,7 @@ namespace ralvevan
         const int hexHcen = hexH / 2;
         const int hexWcen = hexW / 2;
         const int touWH = 320;
-        const int chS = 10;
+        const int centerNof = 10;
         const int pinSize = 22;
 
         ////////////////////////////////////////////////////////////////////////////////
@@ -78,7 +78,7 @@ namespace ralvevan
 
         static ShaderProgram shapeShad;
         public static float radius = 200f;
-        public static float[][] center = new float[chS][] {
+        public static float[][] center = new float[centerNof][] {
             new float[4],
             new float[4],
             new float[4],
@@ -118,9 +118,9 @@ namespace ralvevan
         static int starty;
         static int shapesLength;
 
-        static int wallOffset = 9;
+        static int wallOffset = batOffset + batLength;
         static int wallNof = 121;
-        static int blockOffset = wallOffset + wallNof*2;
+        static int blockOffset = wallOffset + wallNof*wallLength;
         public static int blockRows; // 5 rows
         static int blockLength = 3;
         static int blockNof;
@@ -679,7 +679,7 @@ namespace ralvevan
                 new Vector2(0.720f * dspWidth, 0.30f * dspHeight),
                 new Vector2(0.35f * dspWidth, 0.72f * dspHeight),
                 new Vector2(0.5f * dspWidth, 0.07f * dspHeight),
-                new Vector2(startLevelMute * dspWidth, 0.87f * dspHeight),
+                new Vector2(0.6f * dspWidth, 0.87f * dspHeight),
                 new Vector2(0.82f * dspWidth, 0.23f * dspHeight),
                 new Vector2(0.82f * dspWidth, 0.40f * dspHeight),
                 new Vector2(0.82f * dspWidth, 0.57f * dspHeight),
@@ -971,8 +971,8 @@ namespace ralvevan
                     hD = 1 - Math.Abs(-hL - 75) / 75;
                 else hD = 0;
                 
-                if (hR < 300) message(digitOffset + hexHcen, new Vector2(-150, -65), 75, 50, 1f, 1f, 1f, hD, .4f, .7f, .7f, 0.9f, displayObj.scoreObj.grav_rot.val, sprites);
-                else message(digitOffset + hexHcen, new Vector2(-150, -65), 75, 50, 1f, 1f, 1f, hD, .0f, .0f, .3f, 0.2f, displayObj.scoreObj.grav_rot.val, sprites);
+                if (hR < 300) message(digitOffset + 64, new Vector2(-150, -65), 75, 50, 1f, 1f, 1f, hD, .4f, .7f, .7f, 0.9f, displayObj.scoreObj.grav_rot.val, sprites);
+                else message(digitOffset + 64, new Vector2(-150, -65), 75, 50, 1f, 1f, 1f, hD, .0f, .0f, .3f, 0.2f, displayObj.scoreObj.grav_rot.val, sprites);
                 
                 if (hL > 0)
                     hD = 1 - Math.Abs(hL - 75) / 75;
@@ -1431,7 +1431,7 @@ namespace ralvevan
             graphics.SetClearColor(bgc[0], bgc[1], bgc[2], bgc[3]);
             graphics.Clear();
 
-            touRo = 1.05f * (rnd.Next(0, 101) - menu2y) / 50f;
+            touRo = 1.05f * (rnd.Next(0, 101) - 50) / 50f;
             yoko = new Vector2(FMath.Cos(touRo), FMath.Sin(touRo));
             tate = new Vector2(yoko.Y, -yoko.X);
             int xs = FMath.Sign(yoko.X);
@@ -1589,7 +1589,7 @@ namespace ralvevan
         }
         
         public static void powUpSelector(int o, Vector2 pos, float w, float h, float tl, float tu, float tr, float td, VertexBuffer buffer) {
-            for (int i = 0; i < chS; i++) {
+            for (int i = 0; i < 10; i++) {
                 buffer.SetVertices(0, makeRect(w / 10, h, new Vector2(pos.X + w / 10 + w / 5 * (i - 5), pos.Y), 0f, 4), o + i * 4, 0, 4);
                 buffer.SetVertices(1, new float[] { tl + (tr - tl) / 10 * i, tu, tl + (tr - tl) / 10 * i, td, tl + (tr - tl) / 10 * (i + 1), tu, tl + (tr - tl) / 10 * (i + 1), td }, o + i * 4, 0, 4);
                 buffer.SetVertices(2, makeColor(1, 1, 1, 0.8f, 4), o + i * 4, 0, 4);
@@ -1721,22 +1721,22 @@ namespace ralvevan
             dspWidth = graphics.Screen.Width;
             dspHeight = graphics.Screen.Height;
             
-            offscreenWidth = menu2x;
-            offscreenHeight = menu2x;
+            offscreenWidth = 200;
+            offscreenHeight = 200;
             
             centerW = dspWidth / 2;
             centerH = dspHeight / 2;
                         
-            adjustW = 512;
-            adjustH = 288;
+            adjustW = nativeWidth;
+            adjustH = nativeHeight;
             
             bgAdjustW = dspWidth / (float)adjustW;
             bgAdjustH = dspHeight / (float)adjustH;
             
-            bgW = dspWidth / (chS * bgAdjustW);
-            bgH = dspHeight / (chS * bgAdjustH);
+            bgW = dspWidth / (10 * bgAdjustW);
+            bgH = dspHeight / (10 * bgAdjustH);
             
-            touW = hexH * 5;
+            touW = 640;
             touH = 544;
             
             texture = new Texture2D("/Application/texture.png", false);
@@ -1760,7 +1760,7 @@ namespace ralvevan
             spriteShad = new ShaderProgram("/Application/shaders/Sprite.cgx");
             spriteShad.SetUniformBinding(0, "u_WorldMatrix");
             
-            proj = Matrix4.Ortho(-nativeCenterW, nativeCenterW, 144, -144, 0, 1 << 15);
+            proj = Matrix4.Ortho(-nativeCenterW, nativeCenterW, nativeCenterH, -nativeCenterH, 0, 1 << 15);
             hex_proj = Matrix4.Ortho(- hexWcen, hexWcen, hexHcen, -hexHcen, 0, 1 << 15);
             tou_proj = Matrix4.Ortho(-touWH / 2, touWH / 2, -touWH / 2, touWH / 2, 0, 1 << 15);
             bg_proj = Matrix4.Ortho(-offscreenWidth / 2, offscreenWidth / 2, -offscreenHeight / 2, offscreenHeight / 2, 0, 1 << 15);
@@ -1790,15 +1790,14 @@ namespace ralvevan
             helperOffset = blockOffset + blockNof * blockLength;
             helperNof = ballNof;
             hexOffset = helperOffset + helperNof * helperLength;
-            ringOffset = hexOffset + hexNof * 2;
+            ringOffset = hexOffset + hexNof * hexLength;
             
             ringVerts = bg.vertsNof(ringLength, ringNof);
             
-            // BG only add 9 vertices
-            shapesLength = 9 + wallLength * wallNof + blockNof * blockLength + helperNof * helperLength + hexNof * hexLength + ringVerts;
+            shapesLength = wallOffset + wallLength * wallNof + blockNof * blockLength + helperNof * helperLength + hexNof * hexLength + ringVerts;
             int shapesLen = shapesLength;
             shapes = new VertexBuffer(shapesLen, VertexFormat.Float3, VertexFormat.Float4);
-            shapes.SetVertices(1, makeColor(0, 0, 1, 1, bgLength + 1), 0, 0, bgLength + 1);
+            shapes.SetVertices(1, makeColor(0, 0, 1, 1, batTargetLength), batTargetOffset, 0, batTargetLength);
             sounds = new soundObj(nativeCenterW, true);
             
             bat = new batObj(1, 1, 1, new Vector2(110, 0), shapes);
@@ -1913,7 +1912,7 @@ namespace ralvevan
             message(bgOffset + 4, new Vector2(0, 0), 100, 100, 1, 1, 1, 0.8f, 0.5f, 0f, 1, 0.5f, 0f, sprites);
             message(bgOffset + 8, new Vector2(0, 0), 100, 100, 1, 1, 1, 0.8f, 0f, 0.5f, 0.5f, 1, 0f, sprites);
             message(bgOffset + 4 * 4, new Vector2(0, 0), 256, 144, 1, 1, 1, 1, 0f, 1, 1, 0f, 0f, sprites);
-            message(bgOffset + ringLength, new Vector2(0, 0), 768, 432, 1, 1, 1, 1, 0f, 40, 40, 0f, 0f, sprites);
+            message(bgOffset + 20, new Vector2(0, 0), 768, 432, 1, 1, 1, 1, 0f, 40, 40, 0f, 0f, sprites);
             message(bgOffset + 24, new Vector2(0, 0), 100, 100, 1, 1, 1, 1, 0f, 0f, 1, 1, 0f, sprites);
             
             redReserve = 3;
@@ -1980,7 +1979,7 @@ namespace ralvevan
                 selected = -1;
                 display.showqMs(false);
                 balls.setDifficulty(difficulty);
-                starty = -50 + menu2y * difficulty;
+                starty = -50 + 50 * difficulty;
                 powUpSelector(powerOffset, new Vector2(100, 0), 100, 25, 0.0f, 0.7f, 0.4f, 0.8f, sprites);
                 powUpSelector(lengthOffset, new Vector2(100, 50), 100, 25, 0.0f, 0.8f, 0.4f, 0.9f, sprites);
                 powUpSelector(speedOffset, new Vector2(100, 100), 100, 25, 0.0f, 0.9f, 0.4f, 1f, sprites);
@@ -2291,7 +2290,7 @@ namespace ralvevan
         }
         
         private static void startMove() {
-            moveHand = menu2y;
+            moveHand = 50;
             changeDir = 15;
             startHandMove = 30;
             int p, q, r, s;
@@ -2376,7 +2375,7 @@ namespace ralvevan
                         startTouch = tapVector(td.X, td.Y);
                         checkButtons();
 
-                        if (FMath.Abs(startTouch.X - 25 - 200) < 25 && FMath.Abs(startTouch.Y + 50 - 50) < 25) {
+                        if (FMath.Abs(startTouch.X - 25 - menu2x) < 25 && FMath.Abs(startTouch.Y + 50 - menu2y) < 25) {
                             if (canUpPow && canDowngrade) {
                                 bat.pow.min++;
                                 bat.pow.setStat(bat.pow.min);
@@ -2385,7 +2384,7 @@ namespace ralvevan
                                 balls.ball[0].consWallhit = 0;
                             }
                         }
-                        else if (FMath.Abs(startTouch.X - 25 - 200) < 25 && FMath.Abs(startTouch.Y - 50 - 50) < 25) {
+                        else if (FMath.Abs(startTouch.X - 25 - menu2x) < 25 && FMath.Abs(startTouch.Y - 50 - menu2y) < 25) {
                             if (canUpSpd && canDowngrade) {
                                 bat.spd.min++;
                                 bat.spd.setStat(bat.spd.min);
@@ -2393,7 +2392,7 @@ namespace ralvevan
                                 bat.reset(shapes);
                             }
                         }
-                        else if(FMath.Abs(startTouch.X - 25 - 200) < 25 && FMath.Abs(startTouch.Y - 50) < 25) {
+                        else if(FMath.Abs(startTouch.X - 25 - menu2x) < 25 && FMath.Abs(startTouch.Y - menu2y) < 25) {
                             if (canUpLen && canDowngrade) {
                                 bat.len.min++;
                                 bat.len.setStat(bat.len.min);
@@ -2402,7 +2401,7 @@ namespace ralvevan
                                 bat.distance.setTarget(255);
                             }
                         }
-                        else if (FMath.Abs(startTouch.X + 225 - 200) < 25 && FMath.Abs(startTouch.Y + 50 - 50) < 25)
+                        else if (FMath.Abs(startTouch.X + 225 - menu2x) < 25 && FMath.Abs(startTouch.Y + 50 - menu2y) < 25)
                         {
                             if (canDownPow) {
                                 bat.pow.min--;
@@ -2412,7 +2411,7 @@ namespace ralvevan
                                 bat.power.setTarget(bat.pow.stat / 10f);
                             }
                         }
-                        else if (FMath.Abs(startTouch.X + 225 - 200) < 25 && FMath.Abs(startTouch.Y - 50 - 50) < 25)
+                        else if (FMath.Abs(startTouch.X + 225 - menu2x) < 25 && FMath.Abs(startTouch.Y - 50 - menu2y) < 25)
                         {
                             if (canDownSpd) {
                                 bat.spd.min--;
@@ -2421,7 +2420,7 @@ namespace ralvevan
                                 bat.reset(shapes);
                             }
                         }
-                        else if (FMath.Abs(startTouch.X + 225 - 200) < 25 && FMath.Abs(startTouch.Y - 50) < 25) {
+                        else if (FMath.Abs(startTouch.X + 225 - menu2x) < 25 && FMath.Abs(startTouch.Y - menu2y) < 25) {
                             if (canDownLen) {
                                 bat.len.min--;
                                 bat.len.setStat(bat.len.min);
@@ -2471,9 +2470,9 @@ namespace ralvevan
                     for (int i = 0; i < 3; i++) sprites.SetVertices(0, makeRect(40, 40, new Vector2(60 * i - 60, 40).Rotate(displayObj.scoreObj.grav_rot.val), displayObj.scoreObj.grav_rot.val, 4), stageOffset + i * 4, 0, 4);
                 }
                 stageDisplay--;
-                if (stageDisplay < menu2y) {
-                    white(messageOffset, (float)(stageDisplay) / 50f, 1);
-                    white(stageOffset, (float)stageDisplay / 50f, 3);
+                if (stageDisplay < 50) {
+                    white(messageOffset, stageDisplay / 50f, 1);
+                    white(stageOffset, stageDisplay / 50f, 3);
                 }
                 else white(messageOffset, 1, 1);
                 if (stageDisplay == 0) {
@@ -2523,7 +2522,7 @@ namespace ralvevan
                 float graT = framesCalculated % 90 / 90f * FMath.PI * 2;
                 float grax = FMath.Cos(graT);
                 float gray = FMath.Sin(graT);
-                message(touchOffset, new Vector2(grax * ringLength * 3, gray * ringLength * 3), 30, 15, 1, 1, 1, .8f, 0, 0.3f, .3f, 0.4f, graT, sprites);
+                message(touchOffset, new Vector2(grax * 60, gray * 60), 30, 15, 1, 1, 1, .8f, 0, 0.3f, .3f, 0.4f, graT, sprites);
                 if (serving < 300) white(touchOffset, (float)serving / 300f, 1);
                 else white(touchOffset, 1f, 1);
                 serving--;
@@ -2604,7 +2603,7 @@ namespace ralvevan
                                 }
                             }
                             else {
-                                Vector2 i = new Vector2(rnd.Next(0, 100) - menu2y + handPos.X, rnd.Next(0, 100) - menu2y + handPos.Y);
+                                Vector2 i = new Vector2(rnd.Next(0, 100) - 50 + handPos.X, rnd.Next(0, 100) - 50 + handPos.Y);
                                 float j = i.Length();
                                 if (j > bat.distance.max) i = i.Normalize() * bat.distance.max;
                                 else if (j < bat.distance.min) i = i.Normalize() * bat.distance.min;
@@ -2809,7 +2808,7 @@ namespace ralvevan
                 graphics.SetShaderProgram(spriteShad);
                 spriteShad.SetUniformValue(0, ref bc_proj);
                 graphics.SetTexture(0, bg2_texture);
-                graphics.DrawArrays(DrawMode.TriangleStrip, bgOffset + ringLength, 4); 
+                graphics.DrawArrays(DrawMode.TriangleStrip, bgOffset + 20, 4); 
             }
             time[12] = (int)stopwatch.ElapsedTicks;
 
@@ -2838,10 +2837,10 @@ namespace ralvevan
                 shapeShad.SetUniformValue(shapeShad.FindUniform("radius"), radius);
                 graphics.SetShaderProgram(shapeShad);
                 graphics.SetVertexBuffer(0, shapes);
-                graphics.DrawArrays(DrawMode.TriangleStrip, 5, 4);
+                graphics.DrawArrays(DrawMode.TriangleStrip, batOffset, batLength);
 
                 shapeShad.SetUniformValue(shapeShad.FindUniform("min"), sol_min);
-                graphics.DrawArrays(DrawMode.TriangleStrip, wallOffset, wallNof*2);
+                graphics.DrawArrays(DrawMode.TriangleStrip, wallOffset, wallNof*wallLength);
 
                 shapeShad.SetUniformValue(shapeShad.FindUniform("min"), min);
                 graphics.DrawArrays(DrawMode.Triangles, blockOffset, blockLength*blockNof);
@@ -2872,14 +2871,14 @@ namespace ralvevan
 
             if (!panic[23] || !panic[16]) { // wall
                 shapeShad.SetUniformValue(shapeShad.FindUniform("min"), sol_min);
-                graphics.DrawArrays(DrawMode.LineStrip, 0, 5);
+                graphics.DrawArrays(DrawMode.LineStrip, batTargetOffset, batTargetLength);
 
                 shapeShad.SetUniformValue(shapeShad.FindUniform("min"), min);
-                graphics.DrawArrays(DrawMode.TriangleStrip, 5, 4);
+                graphics.DrawArrays(DrawMode.TriangleStrip, batOffset, batLength);
 
                 graphics.SetShaderProgram(shapeShad);
                 shapeShad.SetUniformValue(shapeShad.FindUniform("min"), sol_min);
-                graphics.DrawArrays(DrawMode.TriangleStrip, wallOffset, wallNof*2);
+                graphics.DrawArrays(DrawMode.TriangleStrip, wallOffset, wallNof*wallLength);
 
                 shapeShad.SetUniformValue(shapeShad.FindUniform("min"), min);
                 graphics.SetShaderProgram(shapeShad);
@@ -2888,7 +2887,7 @@ namespace ralvevan
             time[17] = (int)stopwatch.ElapsedTicks;
 
             if (!panic[23] || !panic[17]) { // helper
-                for(i = 0; i < helperNof; i++) if(balls.ball[i].alive) graphics.DrawArrays(DrawMode.LineStrip, helperOffset + i * 3, helperLength);
+                for(i = 0; i < helperNof; i++) if(balls.ball[i].alive) graphics.DrawArrays(DrawMode.LineStrip, helperOffset + i * helperLength, helperLength);
             }
             time[18] = (int)stopwatch.ElapsedTicks;
 
@@ -2922,7 +2921,7 @@ namespace ralvevan
                 for (i = 0; i < flD; i++)
                     graphics.DrawArrays(DrawMode.TriangleStrip, digitOffset + i * digitLength, digitLength);
             }
-            time[ringLength] = (int)stopwatch.ElapsedTicks;
+            time[20] = (int)stopwatch.ElapsedTicks;
 
             if (!panic[23] || !panic[20]) { // messages
                 if (gameover > 0 || clear > 0 || stageDisplay > 0) graphics.DrawArrays(DrawMode.TriangleStrip, messageOffset, 4);
