@@ -132,7 +132,7 @@ namespace ralvevan
 			ball[index].consWallhit = 0;
 			ball[index].wallAndBatHit = 0;
 			ball[index].color = c;
-			ball[index].col = (byte)(rnd.Next((160), (256)));
+			ball[index].col = (byte)rnd.Next(160, 256);
 			ball[index].pitch = 0.9f+(ball[index].col-160)/950f;
 			number++;
 			ball[index].number = number;
@@ -146,11 +146,9 @@ namespace ralvevan
 		{
 			purgeAll(shapes);
 			
-			int i = 0;
+			int i = addBall(rnd, 0);
 			
-			i = addBall(rnd, 0);
-			
-			float angle = (((int)rnd.Next(0, 360))/360f);
+			float angle = rnd.Next(0, 360)/360f;
 			setPosition(buffer, new Vector2(FMath.Cos(angle), FMath.Sin(angle))*95f, i);
 			ball[i].dir = new Vector2(rnd.Next(0, 40)/10f, rnd.Next(0, 40)/10f);
 			
@@ -226,7 +224,7 @@ namespace ralvevan
 			
 			
 			discriminant *= dir.Length();
-			return (discriminant);
+			return discriminant;
 		}
 		
 		
@@ -532,8 +530,8 @@ namespace ralvevan
 					if (directDist < ball.helperReach)
 					{
 						ballcam = bc;
-						AppMain.center[0][0] = (float)wallpoint.X;
-						AppMain.center[0][1] = (float)wallpoint.Y;
+						AppMain.center[0][0] = wallpoint.X;
+						AppMain.center[0][1] = wallpoint.Y;
 						AppMain.spotlite = true;
 						AppMain.maxL += 0.2f;
 						ball.collOutside = true;
@@ -611,8 +609,8 @@ namespace ralvevan
 						if (AppMain.menu == (int)AppMain.ScreenMenu.game) AppMain.camera.setMin(0f, true);
 						if (AppMain.litReset > 8)
 							AppMain.litReset = 8;
-						AppMain.center[AppMain.litReset][0] = (float)ball.pos.X;
-						AppMain.center[AppMain.litReset][1] = (float)ball.pos.Y;
+						AppMain.center[AppMain.litReset][0] = ball.pos.X;
+						AppMain.center[AppMain.litReset][1] = ball.pos.Y;
 						AppMain.litReset++;
 						AppMain.maxL += 1f;
 					}
@@ -621,8 +619,8 @@ namespace ralvevan
 			}
 			else
 			{
-				AppMain.center[0][0] = (float)ball.pos.X;
-				AppMain.center[0][1] = (float)ball.pos.Y;
+				AppMain.center[0][0] = ball.pos.X;
+				AppMain.center[0][1] = ball.pos.Y;
 				AppMain.spotlite = true;
 				AppMain.maxL += 0.2f;
 				
@@ -644,7 +642,7 @@ namespace ralvevan
 					else if (AppMain.bat.momentum.X != 0 || AppMain.bat.momentum.Y != 0)
 					{
 						ball.reflected = AppMain.bat.momentum;
-						ball.reflected = ball.reflected.Normalize()*((float)AppMain.bat.pow.stat*m+b); //diffuetiy!!
+						ball.reflected = ball.reflected.Normalize()*(AppMain.bat.pow.stat*m+b); //diffuetiy!!
 						return reflect(ball);
 					}
 					else if (AppMain.bat.normalToCen.Dot(ball.dir) < 0)
@@ -674,7 +672,7 @@ namespace ralvevan
 							else if (AppMain.bat.momentum.X != 0 || AppMain.bat.momentum.Y != 0)
 							{
 								ball.reflected = AppMain.bat.momentum;
-								ball.reflected = ball.reflected.Normalize()*((float)AppMain.bat.pow.stat*m+b); //diffuetiy!!
+								ball.reflected = ball.reflected.Normalize()*(AppMain.bat.pow.stat*m+b); //diffuetiy!!
 								return reflect(ball);
 							}
 							else if (AppMain.bat.normalToCen.Dot(ball.dir) < 0)
@@ -754,8 +752,7 @@ namespace ralvevan
 					if (another2 > 0)
 						d = (ball.color+2)%3;
 					ball.score = displayObj.scoreObj.cappedAdd(ball.score, (long)((ball.allHits/permcd+ball.combo)*(e)), capDiv);
-					long score = 0;
-					score = displayObj.scoreObj.cappedAdd(0, (long)(ball.score*e*onfield), capDiv);
+					long score = displayObj.scoreObj.cappedAdd(0, (long)(ball.score*e*onfield), capDiv);
 					if (score == 0)
 						score = 1;
 					AppMain.display.score.addScore(score, c, d, ball.pos);
@@ -999,10 +996,9 @@ namespace ralvevan
 				{
 					if (FMath.Abs(ball[i].pos.X) > 276f || FMath.Abs(ball[i].pos.Y) > 276f)
 					{
-						int badgecount = AppMain.difficulty;
-						AppMain.bat.powerUp(ball[i].color, -(1+badgecount));
-						AppMain.bat.powerUp((ball[i].color+1)%3, -(badgecount));
-						AppMain.bat.powerUp((ball[i].color+2)%3, -(badgecount));
+						AppMain.bat.powerUp(ball[i].color, -(1+AppMain.difficulty));
+						AppMain.bat.powerUp((ball[i].color+1)%3, -AppMain.difficulty);
+						AppMain.bat.powerUp((ball[i].color+2)%3, -AppMain.difficulty);
 						soundObj.stereo(3, ball[i].pos);
 						displayObj.scoreObj.missedScores += ball[i].score;
 						purgeBall(i, shapes);
@@ -1123,9 +1119,9 @@ namespace ralvevan
 						shapes.SetVertices(1, new float[]{1f, 1f, 0f, 1f}, (AppMain.helperOffset+3*(i)), 0, 1);
 						shapes.SetVertices(1, new float[]{1f, 1f, 0f, helperdist}, (AppMain.helperOffset+3*(i)+1), 0, 1);
 						shapes.SetVertices(1, new float[]{1f, 1f, 0f, 0f}, (AppMain.helperOffset+3*(i+1)-1), 0, 1);
-						shapes.SetVertices(0, new float[]{(float)ball[i].pos.X, (float)ball[i].pos.Y, 0,
-										  (float)ball[i].collision.X, (float)ball[i].collision.Y, 0,
-										  (float)ball[i].end.X, (float)ball[i].end.Y, 0}, (AppMain.helperOffset+3*(i)), 0, 3);
+						shapes.SetVertices(0, new float[]{ball[i].pos.X, ball[i].pos.Y, 0,
+										  ball[i].collision.X, ball[i].collision.Y, 0,
+										  ball[i].end.X, ball[i].end.Y, 0}, (AppMain.helperOffset+3*(i)), 0, 3);
 						
 					}
 					
@@ -1133,8 +1129,8 @@ namespace ralvevan
 					{
 						if (AppMain.litReset < 10)
 						{
-						AppMain.center[AppMain.litReset][0] = (float)ball[i].pos.X;
-						AppMain.center[AppMain.litReset][1] = (float)ball[i].pos.Y;
+						AppMain.center[AppMain.litReset][0] = ball[i].pos.X;
+						AppMain.center[AppMain.litReset][1] = ball[i].pos.Y;
 						AppMain.litReset++;
 						}
 					}
@@ -1168,7 +1164,7 @@ namespace ralvevan
 			float[] rgb = new float[3];
 			for (int i = 0; i < 3; i++) {
 				if (i == color)
-					rgb[i] = (float)(cl)/255f;
+					rgb[i] = cl/255f;
 				else
 					rgb[i] = 0f;
 			}

@@ -68,10 +68,8 @@ namespace ralvevan {
 			float radius = 100f;
 			float ringLen = radius/rings;
 			
-			VertexBuffer buff = buffer;
-			
 					// center dot
-					buff.SetVertices(0, new float[] {0,0,0}, offset+0, 0, 1);
+					buffer.SetVertices(0, new float[] {0,0,0}, offset+0, 0, 1);
 					float color = 0x80/255f;
 					buffer.SetVertices(1, AppMain.makeColor(color,color,color,1,1), offset, 0, 1);
 					
@@ -159,7 +157,7 @@ namespace ralvevan {
 		public void blankCanvas(Texture2D texture){
 			
 			for(int i=0; i<40000; i++)
-				cMap[i] = (byte)(0);
+				cMap[i] = 0;
 			
 			byte[] color = new byte[800];
 

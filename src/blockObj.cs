@@ -118,7 +118,7 @@ namespace ralvevan {
             }
 
             public void rotate(bool CCW) {
-                if (CCW == true) rotateCCW();
+                if (CCW) rotateCCW();
                 else rotateCW();
             }
 
@@ -348,7 +348,7 @@ namespace ralvevan {
 				}
 			} else if (fieldShape == 2) {
 				int oddRows = rows / 2;
-				float lineArt = (float)oddRows / (float)rows;
+				float lineArt = (float)oddRows / rows;
 				int maxDominance = 10 - (int)FMath.Floor(lineArt / mute * 10);	// LineArt mode Blocks no mute.
 				if (maxDominance < 0) maxDominance = 0 /*incomplete cannot*/;
 				int maxDistribution = maxDominance + 2;

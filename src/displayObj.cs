@@ -34,7 +34,7 @@ namespace ralvevan {
 
 		public static void printDigit(long d, int rowOffset, int index, VertexBuffer buffer) {
 			long x = (d / 10 + 9 + rowOffset) % 10;
-			float y = (float)((d % 10) / 100f);
+			float y = (d % 10) / 100f;
 			buffer.SetVertices(1, texcoords( x * 0.1f, rowOffset*0.1f -y), index, 0, 4);
 		}
 

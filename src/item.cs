@@ -57,10 +57,9 @@ namespace ralvevan {
 			while(max>0){
 				if(item[found].index>-1){
 					float t = item[found].pos.LengthSquared();
-					float t2 = t;
 					
-					if(t > dist && (result == -1 || t2 < 144*144)){
-						dist = t2;
+					if(t > dist && (result == -1 || t < 144*144)){
+						dist = t;
 						result = found;
 					}
 					max--;

@@ -336,7 +336,7 @@ namespace ralvevan
         static void CalculateProcessTime()
         {
             float desiredFPS = 60f;
-            float frequency = (float)Stopwatch.Frequency / desiredFPS;
+            float frequency = Stopwatch.Frequency / desiredFPS;
             framesElapsed += (time [0] - preTime [0]) / frequency;
             lastSecondFramesElapsed += (time [0] - preTime [0]) / frequency;
             float currentFPS = desiredFPS * (framesRendered / framesElapsed);
@@ -748,7 +748,7 @@ namespace ralvevan
             
             graphics.SetFrameBuffer(graphics.Screen);
             graphics.SetViewport(0, 0, dspWidth, dspHeight);
-            Matrix4 tuto_proj = Matrix4.Ortho(0f, (float)dspWidth, (float)dspHeight, 0.0f, 0, 1 << 15);
+            Matrix4 tuto_proj = Matrix4.Ortho(0f, dspWidth, dspHeight, 0.0f, 0, 1 << 15);
             spriteShad.SetUniformValue(0, ref tuto_proj);
             graphics.SetVertexBuffer(0, sprites);
             
@@ -867,14 +867,14 @@ namespace ralvevan
             shapeShad.SetUniformValue(shapeShad.FindUniform("lit"), 0);
             
             float[] tri = new float[] {
-                100 * Sce.PlayStation.Core.FMath.Cos(FMath.PI / 6),
-                100 * Sce.PlayStation.Core.FMath.Sin(FMath.PI / 6),
+                100 * FMath.Cos(FMath.PI / 6),
+                100 * FMath.Sin(FMath.PI / 6),
                 0,
-                100 * Sce.PlayStation.Core.FMath.Cos(5 * FMath.PI / 6),
-                100 * Sce.PlayStation.Core.FMath.Sin(5 * FMath.PI / 6),
+                100 * FMath.Cos(5 * FMath.PI / 6),
+                100 * FMath.Sin(5 * FMath.PI / 6),
                 0,
-                100 * Sce.PlayStation.Core.FMath.Cos(3 * FMath.PI / 2),
-                100 * Sce.PlayStation.Core.FMath.Sin(3 * FMath.PI / 2),
+                100 * FMath.Cos(3 * FMath.PI / 2),
+                100 * FMath.Sin(3 * FMath.PI / 2),
                 0,
             };
             shapes.SetVertices(0, tri, blockOffset, 0, 3);
@@ -1111,7 +1111,7 @@ namespace ralvevan
             lastSecondStart = (int)stopwatch.ElapsedMilliseconds;
 
             preTime [0] = (int)stopwatch.ElapsedTicks;
-            tData = Sce.PlayStation.Core.Input.Touch.GetData (0);
+            tData = Touch.GetData (0);
             while (true) {
 
                 SystemEvents.CheckEvents ();
@@ -1121,8 +1121,8 @@ namespace ralvevan
                     slp = tmp;
                     float desiredTime;
 
-                    if (maxFPS <= frequency) desiredTime = (float)Stopwatch.Frequency / maxFPS;
-                    else desiredTime = (float)Stopwatch.Frequency / frequency;
+                    if (maxFPS <= frequency) desiredTime = Stopwatch.Frequency / maxFPS;
+                    else desiredTime = Stopwatch.Frequency / frequency;
                     
                     if (slp < desiredTime) slp = (int)desiredTime;
                 }
@@ -1447,23 +1447,23 @@ namespace ralvevan
             
             if (xs > 0) {
                 ttl = 0;
-                ttr = width / (float)touWH;
+                ttr = width / touWH;
             }
             else {
                 ttl = 1f;
-                ttr = 1f - width / (float)touWH;
+                ttr = 1f - width / touWH;
             }
 
             if (ys > 0) {
                 ttu = 0;
-                ttd = 50f / (float)touWH;
+                ttd = 50f / touWH;
             }
             else {
                 ttd = 1f;
                 ttu = 1 - 50 / (float)touWH;
             }
-            maxTRoffset = (touWH - width) * yoko.X / (float)touWH;
-            maxTDoffset = (touWH - width) * yoko.Y / (float)touWH;
+            maxTRoffset = (touWH - width) * yoko.X / touWH;
+            maxTDoffset = (touWH - width) * yoko.Y / touWH;
         }
         
         public static void animateTouchButtons() {
@@ -1795,8 +1795,7 @@ namespace ralvevan
             ringVerts = bg.vertsNof(ringLength, ringNof);
             
             shapesLength = wallOffset + wallLength * wallNof + blockNof * blockLength + helperNof * helperLength + hexNof * hexLength + ringVerts;
-            int shapesLen = shapesLength;
-            shapes = new VertexBuffer(shapesLen, VertexFormat.Float3, VertexFormat.Float4);
+            shapes = new VertexBuffer(shapesLength, VertexFormat.Float3, VertexFormat.Float4);
             shapes.SetVertices(1, makeColor(0, 0, 1, 1, batTargetLength), batTargetOffset, 0, batTargetLength);
             sounds = new soundObj(nativeCenterW, true);
             
@@ -1829,9 +1828,7 @@ namespace ralvevan
             spritesNof = handNof + ballNof + charNof + messageNof + digitNof + bgNof + titleNof;
             spritesLength = spritesNof * bgLength;
             
-            int sprLen = spritesLength;
-            int indLen = indexSize * spritesNof;
-            sprites = new VertexBuffer(sprLen, indLen, VertexFormat.Float3, VertexFormat.Float2, VertexFormat.Float4);
+            sprites = new VertexBuffer(spritesLength, indexSize * spritesNof, VertexFormat.Float3, VertexFormat.Float2, VertexFormat.Float4);
             sprites.SetIndices(indices(spritesNof), 0, 0, indexSize * spritesNof);
             
             sprites.SetVertices(1, new float[8] { 0.1f, 0.6f, 0.1f, 0.7f, 0.29f, 0.6f, 0.29f, 0.7f }, handOffset, 0, 4);
@@ -2199,7 +2196,6 @@ namespace ralvevan
                 bgm.Dispose();
             }
             
-            // check if chooseSong is true 
             int s = playing, from, to;
             if (chooseSong || playing < 0) {
                 s = playing;
@@ -2241,7 +2237,7 @@ namespace ralvevan
         }
 
         static Vector2 move(Vector2 movedTouch) {
-            Vector2 result = new Vector2(movedTouch.X, movedTouch.Y);
+            Vector2 result = movedTouch;
             float lsq = movedTouch.Subtract(startTouch).LengthSquared();
             if (lsq > 300) {
                 Vector2 a = bat.tarPos.Multiply(bat.distance.target);
@@ -2271,7 +2267,7 @@ namespace ralvevan
                     else which = (int)((y - a) / buttonAreaSize);
                     selectReserve(which, charOffset);
                 }
-                else bat.setTargetPos(new Vector2(pos.X, pos.Y), shapes);
+                else bat.setTargetPos(pos, shapes);
                 if (serving > 1) serving /= 2;
             }
             return pos;
@@ -2326,7 +2322,7 @@ namespace ralvevan
         }
 
         public static void showAllStrength() {
-            if (menu == 0) return; // guard clause
+            if (menu == 0) return;
             showStrength(powerOffset, bat.pow.min, bat.pow.stat, makeColor(1, 0, 0, sA, 4));
             showStrength(lengthOffset, bat.len.min, bat.len.stat, makeColor(0, 1, 0, sA, 4));
             showStrength(speedOffset, bat.spd.min, bat.spd.stat, makeColor(0, 0, 1, sA, 4));
@@ -2523,7 +2519,7 @@ namespace ralvevan
                 float grax = FMath.Cos(graT);
                 float gray = FMath.Sin(graT);
                 message(touchOffset, new Vector2(grax * 60, gray * 60), 30, 15, 1, 1, 1, .8f, 0, 0.3f, .3f, 0.4f, graT, sprites);
-                if (serving < 300) white(touchOffset, (float)serving / 300f, 1);
+                if (serving < 300) white(touchOffset, serving / 300f, 1);
                 else white(touchOffset, 1f, 1);
                 serving--;
                 if (serving < 1) {
@@ -2665,7 +2661,7 @@ namespace ralvevan
                 if (clear < 105) {
                     if (clear > 4) {
                         white(messageOffset, (float)(clear - 5) / 100, 1);
-                        bgmPlayer.Volume = (float)(clear - 5) / 100f;
+                        bgmPlayer.Volume = (clear - 5) / 100f;
                     }
                     else white(messageOffset, 0, 1);
                 }
@@ -2688,8 +2684,8 @@ namespace ralvevan
                     if (lastGravRot != displayObj.scoreObj.grav_rot.val) message(messageOffset, new Vector2(0, 0), 125, 83, 1, 1, 1, 1, 0.7f, 0.8f, 1, 1, displayObj.scoreObj.grav_rot.val, sprites);
                     gameover--;
                     if (gameover < 100) {
-                        white(messageOffset, (float)gameover / 100f, 1);
-                        bgmPlayer.Volume = (float)gameover / 100.0f;
+                        white(messageOffset, gameover / 100f, 1);
+                        bgmPlayer.Volume = gameover / 100.0f;
                     }
                     else white(messageOffset, 1f, 1);
                     if (gameover == 0) {
@@ -2969,7 +2965,7 @@ namespace ralvevan
             time[21] = (int)stopwatch.ElapsedTicks;
 
             graphics.SwapBuffers();
-            tData = Sce.PlayStation.Core.Input.Touch.GetData (0);
+            tData = Touch.GetData (0);
             preTime = (int[])time.Clone ();
         }
     }

@@ -30,7 +30,7 @@ namespace ralvevan
 			for(int i=0; i<length; i++)
 			{
 				nodes[i] = new wallNode();
-				float angle = ((float)i)/((float)length) * FMath.PI * 2f;
+				float angle = (float)i/length * FMath.PI * 2f;
 				nodes[i].pos = new Vector2 (FMath.Cos(angle) * 100, FMath.Sin(angle) * 100);
 				buffer.SetVertices(0, makeWall(angle), offset + i*2, 0, 2);
 			}
@@ -162,7 +162,6 @@ namespace ralvevan
 		public void restore(int color, Vector2 v, int count)
 		{
 			int index = getIndex(v);
-			animate a = nodes[index].red;
 			restoreNode(color, index);
 			for(int i=1; i<count; i++)
 			{
@@ -218,16 +217,14 @@ namespace ralvevan
 				int pos = (index+i)%length;
 				int neg = (index+length-i)%length;
 				
-				bool p = true;
-				bool n = true;
-				if(p && nodes[pos].alive)
+				if(nodes[pos].alive)
 				{
 					cancel = !nodes[(pos+1)%length].alive;
 					wave(nodes[pos].red, r/(i+1), sp*i, cancel);
 					wave(nodes[pos].green, g/(i+1), sp*i, cancel);
 					wave(nodes[pos].blue, b/(i+1), sp*i, cancel);
 				}
-				if(n && nodes[neg].alive)
+				if(nodes[neg].alive)
 				{
 					cancel = !nodes[(neg+length-1)%length].alive;
 					wave(nodes[neg].red, r/(i+1), sp*i, cancel);
