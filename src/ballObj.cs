@@ -12,7 +12,7 @@ namespace ralvevan
 	{
 		private const float b = 0.2f;
 		private static float h = 2.0f;
-		private static float m = (h-b)/10f; //diffuetiy!
+		private static float m = (h-b)/10f; //difficulty!
 		
 		
 		public class ballType
@@ -87,7 +87,7 @@ namespace ralvevan
 		
 		public void setDifficulty(int diff)
 		{
-			h = 1.5f+diff*0.25f; m = (h-b)/10f; //diffuetiy!
+			h = 1.5f+diff*0.25f; m = (h-b)/10f; //difficulty!
 			
 			permcd = 1000;
 			inverseDiff = 3-diff;
@@ -636,13 +636,13 @@ namespace ralvevan
 					{
 						Vector2 spinFactor = batCollision.spin(AppMain.bat.rot_mom+ball.dir.Length());
 						ball.reflected = AppMain.bat.momentum+spinFactor;
-						ball.reflected = ball.reflected.Normalize()*(10f*m+b); //diffuetiy!!
+						ball.reflected = ball.reflected.Normalize()*(10f*m+b); //difficulty!!
 						return reflect(ball);
 					}
 					else if (AppMain.bat.momentum.X != 0 || AppMain.bat.momentum.Y != 0)
 					{
 						ball.reflected = AppMain.bat.momentum;
-						ball.reflected = ball.reflected.Normalize()*(AppMain.bat.pow.stat*m+b); //diffuetiy!!
+						ball.reflected = ball.reflected.Normalize()*(AppMain.bat.pow.stat*m+b); //difficulty!!
 						return reflect(ball);
 					}
 					else if (AppMain.bat.normalToCen.Dot(ball.dir) < 0)
@@ -666,13 +666,13 @@ namespace ralvevan
 							{
 								Vector2 spinFactor = batCollision.spin(AppMain.bat.rot_mom+ball.dir.Length());
 								ball.reflected = AppMain.bat.momentum+spinFactor;
-								ball.reflected = ball.reflected.Normalize()*(10f*m+b); //diffuetiy!!
+								ball.reflected = ball.reflected.Normalize()*(10f*m+b); //difficulty!!
 								return reflect(ball);
 							}
 							else if (AppMain.bat.momentum.X != 0 || AppMain.bat.momentum.Y != 0)
 							{
 								ball.reflected = AppMain.bat.momentum;
-								ball.reflected = ball.reflected.Normalize()*(AppMain.bat.pow.stat*m+b); //diffuetiy!!
+								ball.reflected = ball.reflected.Normalize()*(AppMain.bat.pow.stat*m+b); //difficulty!!
 								return reflect(ball);
 							}
 							else if (AppMain.bat.normalToCen.Dot(ball.dir) < 0)
@@ -1035,7 +1035,7 @@ namespace ralvevan
 							vec2bat = vec2bat.Normalize();
 							if (dist > 0)
 							{
-								Vector2 pull = attract(vec2bat, dist, redblue(ball[i].color), new float[2]{AppMain.bat.power.val, AppMain.bat.speed.val}, 2.0f - 0.15f*AppMain.bat.len.stat); //diffuetiy!!
+								Vector2 pull = attract(vec2bat, dist, redblue(ball[i].color), new float[2]{AppMain.bat.power.val, AppMain.bat.speed.val}, 2.0f - 0.15f*AppMain.bat.len.stat); //difficulty!!
 								if (pull.Dot(ball[i].dir) > 0f)
 									ball[i].dir = ball[i].dir + pull;
 							}

@@ -193,14 +193,14 @@ namespace ralvevan {
 			else if(quad==2)
 				quad=1;
 
-			byte[] ewq = new byte[4];
-			ewq[color] = cl;
-			ewq[3] = 255;
+			byte[] pixel = new byte[4];
+			pixel[color] = cl;
+			pixel[3] = 255;
 			
 		      switch(color) {
 		      case 0: //ballReal |\\ real color, not lit thru
-				ewq[1] = (byte)(flag*128);
-				ewq[2] = (byte)(flab*128);
+				pixel[1] = (byte)(flag*128);
+				pixel[2] = (byte)(flab*128);
 			  	if ( (cMap[index] & 1) != 1 ) { // red x 0x01
 		            cMap[index] += 1;                // red x 0x01
 		            red[quad]++;
@@ -208,8 +208,8 @@ namespace ralvevan {
 		        break;
 		      case 1: //otherreal |\\ 
 				x = 200;
-				ewq[0] = (byte)(flar*128);
-				ewq[2] = (byte)(flab*128);
+				pixel[0] = (byte)(flar*128);
+				pixel[2] = (byte)(flab*128);
 			  	if ( (cMap[index] & 2) != 2 ) {
 		            cMap[index] += 2;
 		            green[quad]++;
@@ -217,8 +217,8 @@ namespace ralvevan {
 		        break;
 		      case 2: //otherother??? |\\ next color...
 				y = 200;
-				ewq[1] = (byte)(flag*128);
-				ewq[0] = (byte)(flar*128);
+				pixel[1] = (byte)(flag*128);
+				pixel[0] = (byte)(flar*128);
 			  	if ( (cMap[index] & 4) != 4 ) {
 		            cMap[index] += 4;
 		            blue[quad]++;
@@ -226,37 +226,37 @@ namespace ralvevan {
 		        break;
 		      }
 				
-			texture.SetPixels(0, ewq, 100 + (int)pos.X + x, 100 + (int)pos.Y + y, 1, 1);
+			texture.SetPixels(0, pixel, 100 + (int)pos.X + x, 100 + (int)pos.Y + y, 1, 1);
 			
 			
 		}
 		
 		public static float[] setColor(int color, byte cl){
 
-			float[] ewq = new float[16];
-			ewq[color] = (float)cl/255;
-			ewq[3] = 1;
+			float[] colors = new float[16];
+			colors[color] = (float)cl/255;
+			colors[3] = 1;
 		    switch(color) {
 		      case 0: //ballReal |\\ real color, not lit thru
-				ewq[1] = flag/2;
-				ewq[2] = flab/2;
+				colors[1] = flag/2;
+				colors[2] = flab/2;
 		        break;
 		      case 1: //otherreal |\\ 
-		        ewq[0] = flar/2;
-				ewq[2] = flab/2;
+		        colors[0] = flar/2;
+				colors[2] = flab/2;
 		        break;
 		      case 2: //otherother??? |\\ next color...
-				ewq[1] = flag/2;
-		        ewq[0] = flar/2;
+				colors[1] = flag/2;
+		        colors[0] = flar/2;
 		        break;
 			}
 
 			for(int i=1; i<4; i++){
 			for(int j=0; j<4; j++)
-				ewq[i*4+j] = ewq[j];
+				colors[i*4+j] = colors[j];
 			}
 			
-			return ewq;
+			return colors;
 			
 		}
 

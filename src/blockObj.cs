@@ -573,19 +573,19 @@ namespace ralvevan {
         
         // row 0~	, even 0 or 1
         public void muteOddRows(float percentage, int even, System.Random rnd) {
-        	int rokLimit = (rows + 1 - even) / 2;
-        	for (int i = 0; i < rokLimit; i++) muteRow(percentage, i * 2 + even, rnd);
+        	int rowLimit = (rows + 1 - even) / 2;
+        	for (int i = 0; i < rowLimit; i++) muteRow(percentage, i * 2 + even, rnd);
         }
         
 
         // index 0~
         public void muteOddLongRows(float percentage, int piece, int even, System.Random rnd) {
-        	int rokLimit = (rows + 1 - even) / 2;
-        	for (int i = 0; i < rokLimit; i++) muteLongRow(percentage, piece, i * 2 + even, rnd);
+        	int rowLimit = (rows + 1 - even) / 2;
+        	for (int i = 0; i < rowLimit; i++) muteLongRow(percentage, piece, i * 2 + even, rnd);
         	
         	even = (even + 1) % 2;
-        	rokLimit = (rows + 1 - even) / 2;
-        	for (int i = 0; i < rokLimit; i++) muteLongRow(percentage, piece + 3, i * 2 + even, rnd);
+        	rowLimit = (rows + 1 - even) / 2;
+        	for (int i = 0; i < rowLimit; i++) muteLongRow(percentage, piece + 3, i * 2 + even, rnd);
         }
         
         public void hollowOddPieces(int start, int end, float percentage, int even, System.Random rnd) {

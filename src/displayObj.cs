@@ -654,9 +654,9 @@ namespace ralvevan {
 				float glensq = g.LengthSquared();
 				bool gsmall;
 				if ( glensq > 0.1f ) {
-					Vector2 foo = grav.Normalize();
-					foo = foo.Add( -g.Normalize() );
-					gsmall = ( foo.LengthSquared() > 0.0005f ) ? false : true; }
+					Vector2 gravChange = grav.Normalize();
+					gravChange = gravChange.Add( -g.Normalize() );
+					gsmall = ( gravChange.LengthSquared() > 0.0005f ) ? false : true; }
 				else gsmall = true;
 
 				if ( ! gsmall ) {

@@ -26,20 +26,20 @@ namespace ralvevan {
 		int nofItems;
 		public static int onscreen;
 		int offset;
-		int cllctd;
+		int nofCollected;
 		
 		public itemObj(int o, int n){
 			onscreen = 0;
 			offset = o;
 			nofItems = n;
-			cllctd = 0;
+			nofCollected = 0;
 			item = new itemType[n];
 			for(int i=0; i<n; i++)
 				item[i] = new itemType();
 		}
 		
 		public int collected(){
-			return cllctd;
+			return nofCollected;
 		}
 		
 		public Vector2 pos(int i){
@@ -160,7 +160,7 @@ namespace ralvevan {
             				}
             					
               				item[i].collected = true;
-							cllctd++;
+							nofCollected++;
 							
 				        } else if (item[i].index>=0 && (FMath.Abs(item[i].pos.X)>256f || FMath.Abs(item[i].pos.Y)>144f)) {
 							// ball did not hit item, but avoided and missed it...
