@@ -201,7 +201,7 @@ namespace ralvevan {
 			}
 
 			if ( rotchange ) {
-				float xdis = 256, xdirection = -1, ydis = 144, ydirection = -1;	// xdis and ydis are never 0
+				float xdis = AppMain.nativeCenterW, xdirection = -1, ydis = AppMain.nativeCenterH, ydirection = -1;	// xdis and ydis are never 0
 				float scoreSize = digithalfsize*2*.7f, baiSize = digithalfsize*2*.7f;
 				float msgX, msgY;
 				if ( AppMain.menu != 0 )

@@ -162,7 +162,7 @@ namespace ralvevan {
               				item[i].collected = true;
 							nofCollected++;
 							
-				        } else if (item[i].index>=0 && (FMath.Abs(item[i].pos.X)>256f || FMath.Abs(item[i].pos.Y)>144f)) {
+				        } else if (item[i].index>=0 && (FMath.Abs(item[i].pos.X)>AppMain.nativeCenterW || FMath.Abs(item[i].pos.Y)>AppMain.nativeCenterH)) {
 							// ball did not hit item, but avoided and missed it...
 				            displayObj.scoreObj.missedScores += item[i].score;
 				            purge(i, buffer);
