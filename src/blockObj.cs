@@ -560,7 +560,7 @@ namespace ralvevan {
         }
         
         public float blmag() {
-            return (50.0f / beginning) * (float)remaining;
+            return (50.0f / beginning) * remaining;
         }
         
         public int destroyed() {

@@ -404,7 +404,7 @@ namespace ralvevan {
 				marks[0] = new questionType(c, w, h, offset, buffer);
 				
 				for (int i = 1; i < number; ++i) {
-					float part = ((float)i)/((float)number);
+					float part = (float)i/number;
 					float ang = part * FMath.PI*2;
 					float qx = FMath.Cos(ang) * (part * w/2 + (w/3));
 					float qy = FMath.Sin(ang) * (part * h/2 + (h/3));
