@@ -161,7 +161,7 @@ namespace ralvevan
 			if (i < 0)
 				i = addBall(rnd, col);
 			else
-				ball[i].col = (byte)(rnd.Next(160, 256));
+				ball[i].col = (byte)rnd.Next(160, 256);
 			
 			ballcam = i;
 			
