@@ -896,6 +896,7 @@ namespace ralvevan
                 message(digitOffset + 84, new Vector2(0, 100), 25, 25, 1f, 1f, 1f, 0.75f, 0.8f, 0.3f, 0.9f, 0.4f, 0f, sprites);
             }
             
+            texture.Dispose();
             texture = new Texture2D("/Application/title.png", false);
             while (!decided)
             {
@@ -998,6 +999,7 @@ namespace ralvevan
             shapeShad.SetUniformValue(0, ref proj);
             shapeShad.SetUniformValue(shapeShad.FindUniform("lit"), litReset);
 
+            texture.Dispose();
             texture = new Texture2D("/Application/texture.png", false);
             display.showqMs(true, sprites);
         }
@@ -2707,6 +2709,10 @@ namespace ralvevan
                             if (wall.broken) tutorial(3, 1);
                             if (batObj.colorChanged) tutorial(5, 1);
                         }
+                        shapeShad.Dispose(); spriteShad.Dispose(); shapes.Dispose(); sprites.Dispose();
+                        texture.Dispose(); bg_texture.Dispose(); bg2_texture.Dispose(); touchTexture.Dispose(); renderTexture.Dispose(); overlay.Dispose();
+                        hexBuffer.Dispose(); touchBuffer.Dispose(); frameBuffer.Dispose(); overlayBuffer.Dispose();
+                        soundObj.dispose();
                         Initialize();
                     }
                 }

@@ -40,6 +40,15 @@ namespace ralvevan {
 				soundPlayer[next].Pan = leftright;
 				
 			}
+			
+			public void dispose(){
+				
+				for(int i=0; i<simultaneous; i++){
+					soundPlayer[i].Dispose();
+					sound[i].Dispose();
+				}
+				
+			}
 		}
 		
 		public soundObj(float hw, bool hp){
@@ -74,6 +83,13 @@ namespace ralvevan {
 		static float halfWidth;
 		
 		static soundType[] FX;
+		
+		public static void dispose(){
+			
+			for(int i=0; i<FX.Length; i++)
+				FX[i].dispose();
+			
+		}
 		
 		public static void setTop(int t){
 			

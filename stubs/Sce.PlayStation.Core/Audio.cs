@@ -4,7 +4,7 @@ using System;
 
 namespace Sce.PlayStation.Core.Audio {
 
-	public class Sound {
+	public class Sound : IDisposable {
 		string file;
 
 		public Sound(string filename) {
@@ -15,9 +15,12 @@ namespace Sce.PlayStation.Core.Audio {
 		public SoundPlayer CreatePlayer() {
 			return new SoundPlayer(file);
 		}
+
+		public void Dispose() {
+		}
 	}
 
-	public class SoundPlayer {
+	public class SoundPlayer : IDisposable {
 		string file;
 		public float PlaybackRate = 1f;
 		public float Pan;
@@ -29,6 +32,9 @@ namespace Sce.PlayStation.Core.Audio {
 
 		public void Play() {
 			Host.Print("sound", file, "pan " + Host.Format(Pan) + " volume " + Host.Format(Volume) + " rate " + Host.Format(PlaybackRate));
+		}
+
+		public void Dispose() {
 		}
 	}
 

@@ -1,5 +1,5 @@
 // Stand-in for the PSM SDK (Sce.PlayStation.Core.Graphics): the renderer. It draws nothing;
-// it keeps only the sizes that the game reads back.
+// it keeps only the sizes that the game reads back. What was disposed can't be set on the context.
 using System;
 using System.IO;
 
@@ -19,17 +19,32 @@ namespace Sce.PlayStation.Core.Graphics {
 		// the PS Vita's screen
 		public FrameBuffer Screen = new FrameBuffer(960, 544);
 
-		public void SetFrameBuffer(FrameBuffer buffer) { }
+		public void SetFrameBuffer(FrameBuffer buffer) {
+			Use(buffer.disposed, buffer);
+		}
 		public void SetViewport(int x, int y, int width, int height) { }
 		public void SetClearColor(float r, float g, float b, float a) { }
 		public void Clear() { }
 		public void Enable(EnableMode mode) { }
 		public void SetBlendFunc(BlendFuncMode mode, BlendFuncFactor source, BlendFuncFactor destination) { }
-		public void SetShaderProgram(ShaderProgram program) { }
-		public void SetVertexBuffer(int index, VertexBuffer buffer) { }
-		public void SetTexture(int index, Texture2D texture) { }
+		public void SetShaderProgram(ShaderProgram program) {
+			Use(program.disposed, program);
+		}
+
+		public void SetVertexBuffer(int index, VertexBuffer buffer) {
+			Use(buffer.disposed, buffer);
+		}
+
+		public void SetTexture(int index, Texture2D texture) {
+			Use(texture.disposed, texture);
+		}
 		public void DrawArrays(DrawMode mode, int first, int count) { }
 		public void SwapBuffers() { }
+
+		static void Use(bool disposed, object resource) {
+			if (disposed)
+				throw new ObjectDisposedException(resource.GetType().Name);
+		}
 
 		// nothing is drawn, so every pixel read is black
 		public void ReadPixels(byte[] pixels, PixelFormat format, int x, int y, int width, int height) {
@@ -37,7 +52,10 @@ namespace Sce.PlayStation.Core.Graphics {
 		}
 	}
 
-	public class FrameBuffer {
+	public class FrameBuffer : IDisposable {
+		internal bool disposed;
+		public void Dispose() { disposed = true; }
+
 		public int Width;
 		public int Height;
 
@@ -54,7 +72,10 @@ namespace Sce.PlayStation.Core.Graphics {
 		}
 	}
 
-	public class Texture2D {
+	public class Texture2D : IDisposable {
+		internal bool disposed;
+		public void Dispose() { disposed = true; }
+
 		public int Width;
 		public int Height;
 
@@ -80,7 +101,10 @@ namespace Sce.PlayStation.Core.Graphics {
 		public void SetWrap(TextureWrapMode wrap) { }
 	}
 
-	public class ShaderProgram {
+	public class ShaderProgram : IDisposable {
+		internal bool disposed;
+		public void Dispose() { disposed = true; }
+
 		public ShaderProgram(string filename) {
 			Host.CheckFile(filename);
 		}
@@ -98,7 +122,10 @@ namespace Sce.PlayStation.Core.Graphics {
 		public void SetUniformValue(int index, float[] value) { }
 	}
 
-	public class VertexBuffer {
+	public class VertexBuffer : IDisposable {
+		internal bool disposed;
+		public void Dispose() { disposed = true; }
+
 		public VertexBuffer(int vertexCount, params VertexFormat[] formats) { }
 		public VertexBuffer(int vertexCount, int indexCount, params VertexFormat[] formats) { }
 
