@@ -516,6 +516,7 @@ namespace ralvevan
                 titleOffset + 4, 0, 4
             );
             buffer.Dispose();
+            font.Dispose();
             return texture;
         }
 
@@ -773,18 +774,21 @@ namespace ralvevan
                         sprites.SetVertices(0, makeRect(picsPos[nu * 2 + j].X / 2, picsPos[nu * 2 + j].Y / 2, pics[nu * 2 + j], 0f, 4), titleOffset, 0, 4);
                         graphics.SetTexture(0, t);
                         graphics.DrawArrays(DrawMode.TriangleStrip, titleOffset, 4);
+                        t.Dispose();
                         
                         t = new Texture2D(picN[nu * 2 + j + 1], false);
                         picsPos[nu * 2 + j + 1] = new Vector2(t.Width, t.Height);                       
                         sprites.SetVertices(0, makeRect(picsPos[nu * 2 + j + 1].X / 2, picsPos[nu * 2 + j + 1].Y / 2, pics[nu * 2 + j + 1], 0f, 4), titleOffset, 0, 4);
                         graphics.SetTexture(0, t);
                         graphics.DrawArrays(DrawMode.TriangleStrip, titleOffset, 4);
+                        t.Dispose();
                     }
                     
                     t = createTextboxTexture(new string[] { titles[lang][nu] }, new Font(FontAlias.System, 40, FontStyle.Bold), 0xffffffff, new Vector2(dspWidth / 2, 50), 2);
                     graphics.SetTexture(0, t);
                     graphics.DrawArrays(DrawMode.TriangleStrip, titleOffset + 4, 4);
                     graphics.DrawArrays(DrawMode.TriangleStrip, titleOffset, 4);
+                    t.Dispose();
                     
                     if (moveOn)
                     {
@@ -792,22 +796,26 @@ namespace ralvevan
                         graphics.SetTexture(0, t);
                         graphics.DrawArrays(DrawMode.TriangleStrip, titleOffset + 4, 4);
                         graphics.DrawArrays(DrawMode.TriangleStrip, titleOffset, 4);
+                        t.Dispose();
                     }
                     
                     t = createTextboxTexture(new string[] {abilities[lang][1]}, new Font(FontAlias.System, 40, FontStyle.Bold), 0xffffffff, new Vector2(dspWidth * 7 / 8, dspHeight - 40), 2);
                     graphics.SetTexture(0, t);
                     graphics.DrawArrays(DrawMode.TriangleStrip, titleOffset + 4, 4);
                     graphics.DrawArrays(DrawMode.TriangleStrip, titleOffset, 4);
+                    t.Dispose();
 
                     t = createTextboxTexture(linesc[lang][nu * 2].lines, new Font(FontAlias.System, lspace[lang][nu * 2], FontStyle.Regular), 0xffffffff, pos[nu * 2], 1);
                     graphics.SetTexture(0, t);
                     graphics.DrawArrays(DrawMode.TriangleStrip, titleOffset + 4, 4);
                     graphics.DrawArrays(DrawMode.TriangleStrip, titleOffset, 4);
+                    t.Dispose();
 
                     t = createTextboxTexture(linesc[lang][nu * 2 + 1].lines, new Font(FontAlias.System, lspace[lang][nu * 2 + 1], FontStyle.Regular), 0xffffffff, pos[nu * 2 + 1], 1);
                     graphics.SetTexture(0, t);
                     graphics.DrawArrays(DrawMode.TriangleStrip, titleOffset + 4, 4);
                     graphics.DrawArrays(DrawMode.TriangleStrip, titleOffset, 4);
+                    t.Dispose();
 
                     if (nu == title.Length - 1)
                     {
@@ -815,21 +823,25 @@ namespace ralvevan
                         graphics.SetTexture(0, t);
                         graphics.DrawArrays(DrawMode.TriangleStrip, titleOffset + 4, 4);
                         graphics.DrawArrays(DrawMode.TriangleStrip, titleOffset, 4);
+                        t.Dispose();
                         
                         t = createTextboxTexture(linesc[lang][nu * 2 + 3].lines, new Font(FontAlias.System, lspace[lang][nu * 2 + 3], FontStyle.Regular), 0xff00ff00, pos[nu * 2 + 3], 1);
                         graphics.SetTexture(0, t);
                         graphics.DrawArrays(DrawMode.TriangleStrip, titleOffset + 4, 4);
                         graphics.DrawArrays(DrawMode.TriangleStrip, titleOffset, 4);
+                        t.Dispose();
                         
                         t = createTextboxTexture(linesc[lang][nu * 2 + 4].lines, new Font(FontAlias.System, lspace[lang][nu * 2 + 4], FontStyle.Regular), 0xff0000ff, pos[nu * 2 + 4], 1);
                         graphics.SetTexture(0, t);
                         graphics.DrawArrays(DrawMode.TriangleStrip, titleOffset + 4, 4);
                         graphics.DrawArrays(DrawMode.TriangleStrip, titleOffset, 4);
+                        t.Dispose();
                         
                         t = createTextboxTexture(linesc[lang][nu * 2 + 5].lines, new Font(FontAlias.System, lspace[lang][nu * 2 + 5], FontStyle.Regular), 0xffffffff, pos[nu * 2 + 5], 1);
                         graphics.SetTexture(0, t);
                         graphics.DrawArrays(DrawMode.TriangleStrip, titleOffset + 4, 4);
                         graphics.DrawArrays(DrawMode.TriangleStrip, titleOffset, 4);
+                        t.Dispose();
                     }
                 }
                 while (!decided)

@@ -12,13 +12,16 @@ namespace Sce.PlayStation.Core.Imaging {
 		public int Height;
 	}
 
-	public class Font {
+	public class Font : IDisposable {
 		int size;
 		public FontMetrics Metrics;
 
 		public Font(FontAlias alias, int size, FontStyle style) {
 			this.size = size;
 			Metrics.Height = size * 5 / 4;
+		}
+
+		public void Dispose() {
 		}
 
 		// half the size a character, the whole size for a wide (CJK) one
