@@ -429,7 +429,7 @@ namespace ralvevan {
 				if (difference > 1.0f) difference = 1.0f;
 				if (rowOf3 < 0 || rowOf3 > 5) rowOf3 = rnd.Next(0, 6);
 				muteHalf(percentage / 0.5f, rowOf3, rnd);
-				hollowHalf(0, rows - maxDistribution, difference, rowOf3 + 3, rnd);
+				hollowHalf(0, rows - distribution, difference, rowOf3 + 3, rnd);
 			} else if (fieldShape == 8) {
 				int maxDominance = 10 - (int)FMath.Floor(0.5f / mute * 10);	// LineArt mode Blocks no mute.
 				if (maxDominance < 0) maxDominance = 0 /*incomplete cannot*/;

@@ -154,6 +154,16 @@ namespace ralvevan.tests {
 		}
 
 		[Fact]
+		public void AHollowFieldMutesOnlyTheInnerRowsOfItsHollowHalf() {
+			// shape 7: the hollow half's pieces 3 to 5 keep their outer 3 rows; the 2 inside them take its whole mute
+			blockObj b = new blockObj(0, 5, 0.6f, 0f, 7, 3, 0, 2, buffer);
+			for (int p = 3; p < 6; p++)
+				for (int r = 0; r < 5; r++)
+					for (int i = 0; i < r * 2 + 1; i++)
+						Assert.Equal(r >= 2, b.block[r * r * 6 + (r * 2 + 1) * p + i].collidable);
+		}
+
+		[Fact]
 		public void ABlockTurnedIntoAnItemLeavesTheFieldAndTravels() {
 			new soundObj(256, true);
 			AppMain.rnd = new Random();
