@@ -754,7 +754,7 @@ namespace ralvevan {
 					long fsnumber = flScore[i].number;
 					long flsc;
 					int nro = 0;
-					while ( (fsnumber > 0) || (fsnumber/10 > 0) ) {
+					while ( draws < fdNof && ((fsnumber > 0) || (fsnumber/10 > 0)) ) {
 						flsc = fsnumber % 10;
 						buffer.SetVertices(0, AppMain.makeRect(
 							charhalfsize, charhalfsize,

@@ -104,6 +104,19 @@ namespace ralvevan.tests {
 		}
 
 		[Fact]
+		public void AFlyingScoreDrawsNoMoreDigitsThanAreLeftForIt() {
+			Assert.NotNull(Session.Printed);	// AppMain.display, as the game sets it up
+			displayObj.scoreObj score = AppMain.display.score;
+			for (int i = 0; i < 1000; i++)
+				score.move();
+			score.addScore(25, 0, 0, new Vector2(100, 100));
+			// while the question marks are shown no digit is left for it
+			Assert.Equal(0, score.printFlScores(0, 0, buffer));
+			Assert.Equal(1, score.printFlScores(0, 1, buffer));
+			Assert.Equal(2, score.printFlScores(0, 5, buffer));
+		}
+
+		[Fact]
 		public void ABallThatChangesColourOnTheBatScoresInTheGameButNotInTheMenusDemo() {
 			Assert.NotNull(Session.Printed);	// AppMain.bat and AppMain.display, as the game sets them up
 			foreach (int menu in new[] { 1, 0 }) {
