@@ -357,7 +357,7 @@ namespace ralvevan {
 				private int height;
 				private int width;
 
-				public questionType(Vector2 c, int h, int w, int index, VertexBuffer buffer) {
+				public questionType(Vector2 c, int w, int h, int index, VertexBuffer buffer) {
 					buffer.SetVertices(1, displayObj.texcoords( 0.3f, 0.4f ), index, 0, 4);
 					cen = c;
 					age = 0;
