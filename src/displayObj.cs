@@ -115,6 +115,7 @@ namespace ralvevan {
 		}
 		/// <summary> Switch displaying questionmarks. Shows regardless of updating arguments. </summary>
 		public void showqMs(bool s, VertexBuffer buffer) {
+			qMs.show = s;
 			if ( s ) {
 				qMs = new questionMarks(new Vector2(-150f,0f), 100, 75, 5, offset + 40, buffer);
 				scoreOffset = offset + 40 + qMs.number*4;
