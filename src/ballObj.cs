@@ -148,7 +148,7 @@ namespace ralvevan
 			
 			int i = addBall(rnd, 0);
 			
-			float angle = rnd.Next(0, 360)/360f;
+			float angle = rnd.Next(0, 360)/360f*FMath.PI*2;
 			setPosition(buffer, new Vector2(FMath.Cos(angle), FMath.Sin(angle))*95f, i);
 			ball[i].dir = new Vector2(rnd.Next(0, 40)/10f, rnd.Next(0, 40)/10f);
 			
