@@ -418,7 +418,6 @@ namespace ralvevan {
 				int maxDistribution = maxDominance + 2;
 				if (maxDistribution > 5) maxDistribution = 5;
 				if (distribution < maxDominance || distribution > maxDistribution) distribution = rnd.Next(maxDominance, maxDistribution);
-				maxDistribution = maxDistribution - distribution;
 				
 				float hollow = rows * rows;
 				float hole = (rows - distribution) * (rows - distribution);

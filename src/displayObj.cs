@@ -773,9 +773,6 @@ namespace ralvevan {
 						fsnumber /= 10;
 						
 						draws++;
-						if ( draws >= fdNof ) {
-							break;
-						}
 					}
 
 					if ( draws >= fdNof ) {
